@@ -1,0 +1,12 @@
+using System.Web;
+
+namespace MicroDal.Context
+{
+    internal class HttpSessionStorage : ISessionStorage
+    {
+        public DataSession GetCurrent()
+        {
+            return DataSessionHttpModule.GetCurrentSession();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MicroDal.Context
+{
+	internal interface ISessionStorage
+	{
+		DataSession GetCurrent();
+	}
+}

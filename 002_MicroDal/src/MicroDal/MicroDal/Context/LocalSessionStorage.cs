@@ -1,0 +1,15 @@
+namespace MicroDal.Context
+{
+	class HttpSessionStorage : ISessionStorage
+	{
+		#region ISessionStorage Members
+
+		public DataSession GetCurrent()
+		{
+			DataSession retVal = default(DataSession);
+			return retVal;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace MicroDal.Context
+{
+	internal class ThreadSessionStorage : ISessionStorage
+	{
+		[ThreadStatic]
+		static DataSession _session;
+
+		#region ISessionStorage Members
+
+		public DataSession GetCurrent()
+		{
+			DataSession retVal = default(DataSession);
+			return retVal;
+		}
+
+		#endregion
+	}
+}

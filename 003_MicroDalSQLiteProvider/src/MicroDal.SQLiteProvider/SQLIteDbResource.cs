@@ -1,0 +1,119 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using MicroDal.Providers;
+
+namespace MicroDal.Providers
+{
+    [ProviderName("System.Data.SQLite")]
+    public class SQLIteDbResource : IDbResource
+    {
+        private SQLiteConnection _connection;
+
+        public SQLIteDbResource(string connectionString)
+        {
+            _connection = new SQLiteConnection(connectionString);
+        }
+
+
+        public object ExecuteScalar(string sql, CommandType commandType, ParameterCollection parameters)
+        {
+            using (var command = new SQLiteCommand(sql, _connection))
+            {
+                command.CommandType = commandType;
+                foreach (var param in parameters)
+                {
+                    command.Parameters.AddWithValue(param.Key, param.Value);
+                }
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        public int Execute(string sql, CommandType commandType, ParameterCollection parameters)
+        {
+            using (var command = new SQLiteCommand(sql, _connection))
+            {
+                command.CommandType = commandType;
+                foreach (var param in parameters)
+                {
+                    command.Parameters.AddWithValue(param.Key, param.Value);
+                }
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public IEnumerable<T> Fetch<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
+        {
+            using (var command = new SQLiteCommand(sql, _connection))
+            {
+                command.CommandType = commandType;
+                foreach (var param in parameters)
+                {
+                    command.Parameters.AddWithValue(param.Key, param.Value);
+                }
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                var reader = command.ExecuteReader();
+                if (!reader.HasRows)
+                {
+                    reader.Close();
+                    yield break;
+                }
+                while (reader.Read())
+                {
+                    yield return mapper(reader);
+                }
+                reader.Close();
+            }
+        }
+        
+
+        public T FetchOne<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
+        {
+            using (var command = new SQLiteCommand(sql, _connection))
+            {
+                command.CommandType = commandType;
+                foreach (var param in parameters)
+                {
+                    command.Parameters.AddWithValue(param.Key, param.Value);
+                }
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                var reader = command.ExecuteReader(CommandBehavior.SingleRow);
+                var result = reader.Read() ? mapper(reader) : default(T);
+                reader.Close();
+                return result;
+            }
+        }
+
+
+        public T GetLastInsertedId<T>()
+        {
+            using (var command = new SQLiteCommand("SELECT last_insert_rowid()", _connection))
+            {
+                return _connection.State == ConnectionState.Open ? (T)command.ExecuteScalar() : default(T);
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing && _connection != null)
+            {
+                _connection.Dispose();
+                _connection = null;
+            }
+        }
+    }
+}
