@@ -8,24 +8,24 @@ using MicroDal.Providers;
 namespace MicroDal.Providers
 {
     [ProviderName("System.Data.SQLite")]
-    public class SQLIteDbResource : IDbResource
+    public class SQLiteResource : IDbResource
     {
         private SQLiteConnection _connection;
 
-        public SQLIteDbResource(string connectionString)
+        public SQLiteResource(string connectionString)
         {
             _connection = new SQLiteConnection(connectionString);
         }
 
 
-        public object ExecuteScalar(string sql, CommandType commandType, ParameterCollection parameters)
+        public object ExecuteScalar(string sql, CommandType commandType, IEnumerable<DbParameter> parameters)
         {
             using (var command = new SQLiteCommand(sql, _connection))
             {
                 command.CommandType = commandType;
                 foreach (var param in parameters)
                 {
-                    command.Parameters.AddWithValue(param.Key, param.Value);
+                    command.Parameters.Add(param);
                 }
                 if (_connection.State != ConnectionState.Open)
                     _connection.Open();
@@ -33,14 +33,14 @@ namespace MicroDal.Providers
             }
         }
 
-        public int Execute(string sql, CommandType commandType, ParameterCollection parameters)
+        public int Execute(string sql, CommandType commandType, IEnumerable<DbParameter> parameters)
         {
             using (var command = new SQLiteCommand(sql, _connection))
             {
                 command.CommandType = commandType;
                 foreach (var param in parameters)
                 {
-                    command.Parameters.AddWithValue(param.Key, param.Value);
+                    command.Parameters.Add(param);
                 }
                 if (_connection.State != ConnectionState.Open)
                     _connection.Open();
@@ -48,14 +48,14 @@ namespace MicroDal.Providers
             }
         }
 
-        public IEnumerable<T> Fetch<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
+        public IEnumerable<T> Fetch<T>(string sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> mapper)
         {
             using (var command = new SQLiteCommand(sql, _connection))
             {
                 command.CommandType = commandType;
                 foreach (var param in parameters)
                 {
-                    command.Parameters.AddWithValue(param.Key, param.Value);
+                    command.Parameters.Add(param);
                 }
                 if (_connection.State != ConnectionState.Open)
                     _connection.Open();
@@ -74,14 +74,14 @@ namespace MicroDal.Providers
         }
         
 
-        public T FetchOne<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
+        public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> mapper)
         {
             using (var command = new SQLiteCommand(sql, _connection))
             {
                 command.CommandType = commandType;
                 foreach (var param in parameters)
                 {
-                    command.Parameters.AddWithValue(param.Key, param.Value);
+                    command.Parameters.Add(param);
                 }
                 if (_connection.State != ConnectionState.Open)
                     _connection.Open();
@@ -99,6 +99,30 @@ namespace MicroDal.Providers
             {
                 return _connection.State == ConnectionState.Open ? (T)command.ExecuteScalar() : default(T);
             }
+        }
+
+        public Func<ParameterConfig, object, DbParameter> ParameterInitializer
+        {
+            get
+            {
+                return (config, value) =>
+                    {
+                        return new SQLiteParameter(config.Name, value) { Direction = config.Direction };
+                    };
+            }
+        }
+
+        public string ParameterPattern
+        {
+            get { return @"[^@]?(?<name>@\w+)"; }
+        }
+
+        public DbTransaction GetTransaction(IsolationLevel isolationLevel)
+        {
+            if (_connection.State != ConnectionState.Open)
+                _connection.Open();
+
+            return _connection.BeginTransaction(isolationLevel);
         }
 
         public void Dispose()
