@@ -76,8 +76,8 @@ def done(token=DONE, status=0, curcmd=0, count=0):
     return struct.pack("<BHHQ", token, status, curcmd, count)
 
 
-def error(message, number=50000):
-    body = struct.pack("<iBB", number, 1, 16) + us_varchar(message) + b_varchar("tdsserver") + b_varchar("") + struct.pack("<i", 1)
+def error(message):
+    body = struct.pack("<iBB", 50000, 1, 16) + us_varchar(message) + b_varchar("tdsserver") + b_varchar("") + struct.pack("<i", 1)
     return b"\xaa" + struct.pack("<H", len(body)) + body
 
 
@@ -138,6 +138,15 @@ def row_value(value, family, scale):
 
 # ---- result types ----
 
+FROM = re.compile(r"(?<![\w@])FROM\b", re.I)
+ALIAS = r"(?:\s+(?:AS\s+)?\w+)?\s*$"
+CAST = re.compile(r"^CAST\s*\(.*\s+AS\s+(\w+)\s*(?:\(\s*\d+\s*(?:,\s*(\d+)\s*)?\))?\s*\)" + ALIAS, re.I | re.S)
+COUNT = re.compile(r"^COUNT\s*\(.*\)" + ALIAS, re.I | re.S)
+IDENTITY = re.compile(r"^@@IDENTITY" + ALIAS, re.I)
+CREATE_TABLE = re.compile(r"\s*CREATE\s+TABLE\s+([\w.]+)", re.I)
+IDENTITY_COLUMN = re.compile(r"(\w+)\s+(\w+(?:\s*\([\d\s,]*\))?)\s+IDENTITY\b(?:\s*\(\s*\d+\s*,\s*\d+\s*\))?([^,()]*)", re.I)
+
+
 def select_list(sql):
     """The top-level items of a SELECT's column list"""
     match = re.match(r"\s*SELECT\s+(?:DISTINCT\s+)?", sql, re.I)
@@ -165,13 +174,6 @@ def select_list(sql):
     return [item.strip() for item in items]
 
 
-FROM = re.compile(r"(?<![\w@])FROM\b", re.I)
-ALIAS = r"(?:\s+(?:AS\s+)?\w+)?\s*$"
-CAST = re.compile(r"^CAST\s*\(.*\s+AS\s+(\w+)\s*(?:\(\s*\d+\s*(?:,\s*(\d+)\s*)?\))?\s*\)" + ALIAS, re.I | re.S)
-COUNT = re.compile(r"^COUNT\s*\(.*\)" + ALIAS, re.I | re.S)
-IDENTITY = re.compile(r"^@@IDENTITY" + ALIAS, re.I)
-
-
 def hint(item):
     """The SQL Server type, with a scale, that an item of a select list gives, or None"""
     cast = CAST.match(item)
@@ -196,9 +198,9 @@ def column_types(sql, count, rows):
         declared = [v.type_name for v in values if isinstance(v, Declared)]
         if declared:
             family = FAMILIES[declared[0]]
-        elif all(isinstance(v, int) for v in values) and values:
+        elif values and all(isinstance(v, int) for v in values):
             family = "int" if all(-2 ** 31 <= v < 2 ** 31 for v in values) else "bigint"
-        elif all(isinstance(v, (int, float)) for v in values) and values:
+        elif values and all(isinstance(v, (int, float)) for v in values):
             family = "float"
         elif values and all(isinstance(v, bytes) for v in values):
             family = "varbinary"
@@ -206,7 +208,7 @@ def column_types(sql, count, rows):
             family = "nvarchar"
         scale = 0
         if family == "decimal":
-            scale = max([-to_decimal(v.raw).as_tuple().exponent for v in values] + [0])
+            scale = max([-convert(v, family).as_tuple().exponent for v in values] + [0])
         types.append((family, scale))
     return types
 
@@ -214,8 +216,8 @@ def column_types(sql, count, rows):
 # ---- request readers ----
 
 class Reader(object):
-    def __init__(self, data, pos=0):
-        self.data, self.pos = data, pos
+    def __init__(self, data):
+        self.data, self.pos = data, 0
 
     def take(self, n):
         chunk = self.data[self.pos:self.pos + n]
@@ -315,9 +317,9 @@ class Connection(socketserver.StreamRequestHandler):
             else:
                 try:
                     self.send(self.answer(kind, skip_all_headers(payload)))
-                except (RequestError, sqlite3.Error) as e:
+                except Exception as e:  # sent back as SQL Server sends its errors
                     token = DONE if kind != 3 else DONEPROC
-                    self.send(error(str(e), 2812 if "stored procedure" in str(e) else 50000) + done(token, DONE_ERROR))
+                    self.send(error(str(e)) + done(token, DONE_ERROR))
 
     def prelogin(self):
         options = [(0, bytes([16, 0, 0, 0, 0, 0])), (1, b"\x02"), (2, b"\x00"), (3, b""), (4, b"\x00")]
@@ -392,9 +394,14 @@ class Connection(socketserver.StreamRequestHandler):
         return self.run(sql, bound, DONEINPROC, DONE_MORE) + b"\x79" + struct.pack("<i", 0) + done(DONEPROC)
 
     def run(self, sql, params, token, more):
-        translated = re.sub(r"@@IDENTITY", "last_insert_rowid()", sql, flags=re.I)
-        translated = re.sub(r"\w+\s+IDENTITY\s*(\(\s*\d+\s*,\s*\d+\s*\))?(\s+PRIMARY\s+KEY)?", "INTEGER PRIMARY KEY", translated, flags=re.I)
+        translated = IDENTITY_COLUMN.sub(lambda m: "%s %s%s" % (m.group(1), m.group(2), re.sub(r"NOT\s+NULL", "", m.group(3), flags=re.I)),
+                                         re.sub(r"@@IDENTITY", "last_insert_rowid()", sql, flags=re.I))
         cursor = self.db.execute(translated, params)
+        table, identity = CREATE_TABLE.match(sql), IDENTITY_COLUMN.search(sql)
+        if table and identity:
+            # The IDENTITY column keeps its declared type, and takes the row's id when an insert leaves it NULL
+            self.db.execute("CREATE TRIGGER {0}_identity AFTER INSERT ON {0} WHEN new.{1} IS NULL BEGIN "
+                            "UPDATE {0} SET {1} = new.rowid WHERE rowid = new.rowid; END".format(table.group(1), identity.group(1)))
         if cursor.description is None:
             curcmd = CURCMD.get(sql.split(None, 1)[0].upper()) if sql.split() else None
             return done(token, more | (DONE_COUNT if curcmd else 0), curcmd or 0, max(cursor.rowcount, 0))

@@ -53,6 +53,9 @@ namespace MicroDal.Tests
                 db.Execute("INSERT INTO Identified (Name) VALUES (@name)", "two");
 
                 Assert.Equal(2, db.GetLastInsertedId<int>());
+                Assert.Equal(2L, db.GetLastInsertedId<long>());
+                Assert.Equal((short)2, db.GetLastInsertedId<short>());
+                Assert.Equal((byte)2, db.GetLastInsertedId<byte>());
                 Assert.Equal(2m, db.GetLastInsertedId<decimal>());
             }
         }
