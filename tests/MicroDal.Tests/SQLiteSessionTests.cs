@@ -1,7 +1,5 @@
 using System;
 using System.Configuration;
-using System.Data;
-using System.Data.Common;
 using System.Data.SQLite;
 using System.Linq;
 using MicroDal.Providers;

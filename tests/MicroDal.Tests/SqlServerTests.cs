@@ -1,4 +1,3 @@
-using System;
 using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
@@ -25,21 +24,43 @@ namespace MicroDal.Tests
             return db;
         }
 
-        [Fact]
-        public void ExecuteFetchAndCount()
+        private static DataSession OpenWithProducts(string table)
         {
-            using (var db = OpenWithTable("Product"))
-            {
-                Assert.Equal(1, db.Execute("INSERT INTO Product (Name, Price) VALUES (@name, @price)", "Tea", 2.5m));
-                Assert.Equal(1, db.Execute("INSERT INTO Product (Name, Price) VALUES (@name, @price)", "Cake", null));
-                Assert.Equal(1, db.Execute("INSERT INTO Product (Name, Price) VALUES (@name, @price)", "Bun", 1));
-                Assert.Equal(1, db.Execute("DELETE FROM Product WHERE Name = @name", "Bun"));
+            var db = OpenWithTable(table);
+            db.Execute("INSERT INTO " + table + " (Name, Price) VALUES (@name, @price)", "Tea", 2.5m);
+            db.Execute("INSERT INTO " + table + " (Name, Price) VALUES (@name, @price)", "Cake", null);
+            return db;
+        }
 
+        [Fact]
+        public void ExecuteWithParametersReturnsRowsAffected()
+        {
+            using (var db = OpenWithProducts("Product"))
+            {
+                Assert.Equal(1, db.Execute("INSERT INTO Product (Name, Price) VALUES (@name, @price)", "Bun", 1));
+                Assert.Equal(2, db.Execute("UPDATE Product SET Price = @price WHERE Price IS NULL OR Name = @name", 3m, "Bun"));
+                Assert.Equal(1, db.Execute("DELETE FROM Product WHERE Name = @name", "Bun"));
+            }
+        }
+
+        [Fact]
+        public void FetchMapsRowsIntoClass()
+        {
+            using (var db = OpenWithProducts("Product"))
+            {
                 var products = db.Fetch<Product>("SELECT Id, Name, Price FROM Product ORDER BY Id").ToList();
+
                 Assert.Equal(new[] { 1, 2 }, products.Select(p => p.Id));
                 Assert.Equal(new[] { "Tea", "Cake" }, products.Select(p => p.Name));
                 Assert.Equal(new[] { 2.5m, 0m }, products.Select(p => p.Price));
+            }
+        }
 
+        [Fact]
+        public void FetchScalarCountsRows()
+        {
+            using (var db = OpenWithProducts("Product"))
+            {
                 Assert.Equal(1, db.FetchScalar<int>("SELECT COUNT(*) FROM Product WHERE Price > @price", 1));
             }
         }
@@ -82,9 +103,8 @@ namespace MicroDal.Tests
         [Fact]
         public void StoredProcedureByName()
         {
-            using (var db = OpenWithTable("Stock"))
+            using (var db = OpenWithProducts("Stock"))
             {
-                db.Execute("INSERT INTO Stock (Name, Price) VALUES (@name, @price)", "Tea", 2.5m);
                 db.Execute("CREATE PROCEDURE StockByName @name nvarchar(50) AS SELECT Id, Name, Price FROM Stock WHERE Name = @name");
 
                 var found = db.Fetch<Product>("StockByName", new SqlParameter("@name", "Tea")).Single();
