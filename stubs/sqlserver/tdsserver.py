@@ -397,13 +397,14 @@ class Connection(socketserver.StreamRequestHandler):
         translated = IDENTITY_COLUMN.sub(lambda m: "%s %s%s" % (m.group(1), m.group(2), re.sub(r"NOT\s+NULL", "", m.group(3), flags=re.I)),
                                          re.sub(r"@@IDENTITY", "last_insert_rowid()", sql, flags=re.I))
         cursor = self.db.execute(translated, params)
-        table, identity = CREATE_TABLE.match(sql), IDENTITY_COLUMN.search(sql)
-        if table and identity:
+        table = CREATE_TABLE.match(sql)
+        identity = table and IDENTITY_COLUMN.search(sql)
+        if identity:
             # The IDENTITY column keeps its declared type, and takes the row's id when an insert leaves it NULL
             self.db.execute("CREATE TRIGGER {0}_identity AFTER INSERT ON {0} WHEN new.{1} IS NULL BEGIN "
                             "UPDATE {0} SET {1} = new.rowid WHERE rowid = new.rowid; END".format(table.group(1), identity.group(1)))
         if cursor.description is None:
-            curcmd = CURCMD.get(sql.split(None, 1)[0].upper()) if sql.split() else None
+            curcmd = CURCMD.get((sql.split(None, 1) or [""])[0].upper())
             return done(token, more | (DONE_COUNT if curcmd else 0), curcmd or 0, max(cursor.rowcount, 0))
         rows = cursor.fetchall()
         names = [d[0] for d in cursor.description]
