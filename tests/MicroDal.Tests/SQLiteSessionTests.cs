@@ -112,6 +112,9 @@ namespace MicroDal.Tests
                 Assert.Equal("Linus", (string)rows[1].Name);
                 Assert.Equal(2L, (long)rows[1].ID);
                 Assert.Equal("n/a", (string)rows[0].Nickname);
+
+                dynamic joined = db.FetchOne("SELECT p.Id, q.Id FROM Person p JOIN Person q ON q.Id = p.Id + 1");
+                Assert.Equal(1L, (long)joined.Id);
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
@@ -53,6 +54,22 @@ namespace MicroDal.Tests
                 Assert.Equal(new[] { 1, 2 }, products.Select(p => p.Id));
                 Assert.Equal(new[] { "Tea", "Cake" }, products.Select(p => p.Name));
                 Assert.Equal(new[] { 2.5m, 0m }, products.Select(p => p.Price));
+            }
+        }
+
+        [Fact]
+        public void ReaderIsClosedWhenFetchStopsEarlyOrMapperThrows()
+        {
+            using (var db = OpenWithProducts("Shelf"))
+            {
+                Assert.Equal("Tea", db.Fetch("SELECT Name FROM Shelf ORDER BY Id", r => r.GetString(0)).First());
+                Assert.Equal(2, db.FetchScalar<int>("SELECT COUNT(*) FROM Shelf"));
+
+                Assert.Throws<IndexOutOfRangeException>(() => db.Fetch<Product>("SELECT Id FROM Shelf").ToList());
+                Assert.Equal(2, db.FetchScalar<int>("SELECT COUNT(*) FROM Shelf"));
+
+                Assert.Throws<IndexOutOfRangeException>(() => db.FetchOne<Product>("SELECT Id FROM Shelf"));
+                Assert.Equal(2, db.FetchScalar<int>("SELECT COUNT(*) FROM Shelf"));
             }
         }
 

@@ -57,7 +57,7 @@ namespace MicroDal
         /// <param name="propertyValue"></param>
         internal void AddProperty(string propertyName, object propertyValue)
         {
-            _fields.Add(propertyName, propertyValue);
+            _fields[propertyName] = propertyValue;
         }
     }
 }

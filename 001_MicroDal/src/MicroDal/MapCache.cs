@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Data.Common;
 
@@ -38,12 +38,12 @@ namespace MicroDal {
 				if(cache.ContainsKey(key)) {
 					cache[key] = func;
 				} else {
-					cache.Add(key, func);
+					cache.TryAdd(key, func);
 				}
 			}
 		}
 
-		private Dictionary<long, LambdaExpression> cache = new Dictionary<long, LambdaExpression>( );
+		private ConcurrentDictionary<long, LambdaExpression> cache = new ConcurrentDictionary<long, LambdaExpression>( );
 		private object _lock = new object( );
 
 	}

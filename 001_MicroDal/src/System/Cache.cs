@@ -1,7 +1,7 @@
 namespace System
 {
     using System;
-    using System.Collections.Generic;
+    using System.Collections.Concurrent;
 
     /// <summary>
     /// A simple thread save cache
@@ -12,7 +12,7 @@ namespace System
 
         private Func<TKey, TValue> missingAction; // Action to preform if item is not in cache
         private object _lock = new object(); // Used at cache write operations
-        private Dictionary<TKey, TValue> cache = new Dictionary<TKey, TValue>(); // The cache
+        private ConcurrentDictionary<TKey, TValue> cache = new ConcurrentDictionary<TKey, TValue>(); // The cache
 
         #endregion
 
@@ -40,7 +40,7 @@ namespace System
                     if (!cache.ContainsKey(key))
                     {
                         value = missingAction(key);
-                        cache.Add(key, value);
+                        cache.TryAdd(key, value);
                     }
                     else
                     {
@@ -60,7 +60,7 @@ namespace System
         {
             lock (_lock)
             {
-                cache.Remove(key);    
+                cache.TryRemove(key, out _);    
             }
         }
     }

@@ -68,18 +68,19 @@ namespace MicroDal.Providers
 
         private IEnumerable<T> FetchInternal<T>(SqlCommand command, Func<DbDataReader, T> mapper)
         {
-            var reader = command.ExecuteReader();
-
-            if (!reader.HasRows)
+            using (var reader = command.ExecuteReader())
             {
+                if (!reader.HasRows)
+                {
+                    reader.Close();
+                    yield break;
+                }
+
+                while (reader.Read())
+                    yield return mapper(reader);
+
                 reader.Close();
-                yield break;
             }
-
-            while (reader.Read())
-                yield return mapper(reader);
-
-            reader.Close();
         }
 
         public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<System.Data.Common.DbParameter> parameters, Func<DbDataReader, T> mapper)
@@ -93,19 +94,20 @@ namespace MicroDal.Providers
 
                 if (_connection.State != ConnectionState.Open) _connection.Open();
 
-                var reader = command.ExecuteReader(CommandBehavior.SingleRow);
-
-                if (!reader.Read())
+                using (var reader = command.ExecuteReader(CommandBehavior.SingleRow))
                 {
+                    if (!reader.Read())
+                    {
+                        reader.Close();
+                        return default(T);
+                    }
+
+                    var retval = mapper(reader);
+
                     reader.Close();
-                    return default(T);
+
+                    return retval;
                 }
-
-                var retval = mapper(reader);
-
-                reader.Close();
-
-                return retval;
             }
         }
 

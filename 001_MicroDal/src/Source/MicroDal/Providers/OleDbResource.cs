@@ -55,17 +55,19 @@ namespace MicroDal.Providers
 
                 if (this._connection.State != ConnectionState.Open) this._connection.Open();
 
-                OleDbDataReader reader = command.ExecuteReader();
-                if (!reader.HasRows) 
+                using (OleDbDataReader reader = command.ExecuteReader())
                 {
+                    if (!reader.HasRows) 
+                    {
+                        reader.Close();
+                        yield break;
+                    }
+
+                    while (reader.Read())
+                        yield return mapper(reader);
+
                     reader.Close();
-                    yield break;
                 }
-
-                while (reader.Read())
-                    yield return mapper(reader);
-
-                reader.Close();
             }
         }
 
@@ -80,11 +82,13 @@ namespace MicroDal.Providers
                 if (this._connection.State != ConnectionState.Open)
                     this._connection.Open();
 
-                OleDbDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow);
-                var result = reader.Read() ? mapper(reader) : default(T);
-                reader.Close();
+                using (OleDbDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow))
+                {
+                    var result = reader.Read() ? mapper(reader) : default(T);
+                    reader.Close();
 
-                return result;
+                    return result;
+                }
             }
         }
 

@@ -76,17 +76,19 @@ namespace MicroDal.Providers
 
         private IEnumerable<T> FetchInternal<T>(SqlCommand command, Func<DbDataReader, T> mapper)
         {
-            SqlDataReader reader = command.ExecuteReader();
-            if (!reader.HasRows)
+            using (SqlDataReader reader = command.ExecuteReader())
             {
+                if (!reader.HasRows)
+                {
+                    reader.Close();
+                    yield break;
+                }
+
+                while (reader.Read())
+                    yield return mapper(reader);
+
                 reader.Close();
-                yield break;
             }
-
-            while (reader.Read())
-                yield return mapper(reader);
-
-            reader.Close();
         }
 
         public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> mapper)
@@ -103,11 +105,13 @@ namespace MicroDal.Providers
                 if (this._connection.State != ConnectionState.Open)
                     this._connection.Open();
 
-                SqlDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow);
-                var result = reader.Read() ? mapper(reader) : default(T);
-                reader.Close();
+                using (SqlDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow))
+                {
+                    var result = reader.Read() ? mapper(reader) : default(T);
+                    reader.Close();
 
-                return result;
+                    return result;
+                }
             }
         }
 

@@ -14,7 +14,7 @@ namespace MicroDal.Providers
 		#region CTOR
 		public SQLIteDbResource(string connectionString)
 		{
-
+			_connection = new SQLiteConnection(connectionString);
 		}
 		#endregion
 
@@ -66,11 +66,12 @@ namespace MicroDal.Providers
 		#region IDisposable Members
 		public void Dispose()
 		{
-
+			Dispose(true);
 		}
 		protected virtual void Dispose(bool disposing)
 		{
-			
+			if(disposing && _connection != null)
+				_connection.Dispose();
 		}
 		#endregion
 

@@ -14,7 +14,7 @@ namespace MicroDal.Providers
 		#region CTOR
 		public SqlDbResource(string connectionString)
 		{
-
+			_connection = new SqlConnection(connectionString);
 		}
 		#endregion
 
@@ -63,10 +63,12 @@ namespace MicroDal.Providers
 		#region IDisposable Members
 		public void Dispose()
 		{
-			
+			Dispose(true);
 		}
 		protected virtual void Dispose(bool disposing)
 		{			
+			if(disposing && _connection != null)
+				_connection.Dispose();
 		}
 		#endregion
 
