@@ -23,7 +23,7 @@ namespace MicroDal
         #region PRIVATE MEMBERS
 
         private IDbResource _resource;
-        private SqlParser query;
+        private SqlParser _parser;
 
         private volatile bool _disposed;
         private static DataSession _Current;
@@ -46,7 +46,7 @@ namespace MicroDal
             _resource = DbResourceFactory.Create(connectionName);        
             Tracer.WriteTrace("DataSession constructed with resource: {0}", _resource.GetType().Name );
 
-            query = new SqlParser(_resource);
+            _parser = new SqlParser(_resource);
 
             // DbResourceCall.. event is local to DataSession no need to unregister
             DbResourceCall += (s, ea) =>
@@ -69,7 +69,7 @@ namespace MicroDal
             _resource = DbResourceFactory.Create(connectionstring, providerName);
             Tracer.WriteTrace("DataSession constructed with resource: {0}", _resource.GetType().Name);
 
-            query = new SqlParser(_resource);
+            _parser = new SqlParser(_resource);
 
             // DbResourceCall.. event is local to DataSession no need to unregister
             DbResourceCall += (s, ea) =>
@@ -92,7 +92,7 @@ namespace MicroDal
             _resource = resource;
             Tracer.WriteTrace("DataSession constructed with resource: {0}", _resource.GetType().Name);
 
-            query = new SqlParser(_resource);
+            _parser = new SqlParser(_resource);
             
             // DbResourceCall.. event is local to DataSession no need to unregister
             DbResourceCall += (s, ea) =>
@@ -189,11 +189,11 @@ namespace MicroDal
                 throw new ArgumentNullException("map");
             }
 
-            query.Parse(sql);
-            var args = query.GetParameterEnumerator(values);
+            _parser.Parse(sql);
+            var args = _parser.GetParameterEnumerator(values);
 
-            OnDbResourceCall(query.Query, values);
-            var result = _resource.FetchOne<T>(query.Query, query.CommandType, args, map);
+            OnDbResourceCall(_parser.Query, values);
+            var result = _resource.FetchOne<T>(_parser.Query, _parser.CommandType, args, map);
             OnDataReturned(new DataReturnedEventArgs { Data = result });
             return result;
         }
@@ -242,13 +242,13 @@ namespace MicroDal
                 throw new ArgumentNullException("map");
             }
 
-            query.Parse(sql);
-            var args = query.GetParameterEnumerator(values);
+            _parser.Parse(sql);
+            var args = _parser.GetParameterEnumerator(values);
 
             OnDbResourceCall(sql, values);
             // Fetch implementation is split into seperate method to raise the DataReturned
             // event when the consumer calls Current on the enumerator instance
-            return FetchImpl<T>(query.Query, query.CommandType, args, map);
+            return FetchImpl<T>(_parser.Query, _parser.CommandType, args, map);
         }
 
         private IEnumerable<T> FetchImpl<T>(String sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> map)
@@ -274,11 +274,11 @@ namespace MicroDal
             if (String.IsNullOrEmpty(sql))
                 throw new ArgumentException("SQL query should not be null or empty", "sql");
 
-            query.Parse(sql);
-            var args = query.GetParameterEnumerator(values);
+            _parser.Parse(sql);
+            var args = _parser.GetParameterEnumerator(values);
 
             OnDbResourceCall(sql, values);
-            var result = _resource.Execute(query.Query, query.CommandType, args);
+            var result = _resource.Execute(_parser.Query, _parser.CommandType, args);
             OnDataReturned(new DataReturnedEventArgs { Data = result });
             return result;
         }
@@ -298,11 +298,11 @@ namespace MicroDal
             if (String.IsNullOrEmpty(sql))
                 throw new ArgumentException("SQL query should not be null or empty", "sql");
 
-            query.Parse(sql);
-            var args = query.GetParameterEnumerator(values);
+            _parser.Parse(sql);
+            var args = _parser.GetParameterEnumerator(values);
 
             OnDbResourceCall(sql, values);
-            var scalar = _resource.ExecuteScalar(query.Query, query.CommandType, args);
+            var scalar = _resource.ExecuteScalar(_parser.Query, _parser.CommandType, args);
 
             // Convert to T
             T t = typeof(T).IsValueType ? (T)Activator.CreateInstance(typeof(T)) : default(T);

@@ -67,11 +67,11 @@ namespace MicroDal
 
                 // Get all the public constructors
                 var paramCtors = type.GetConstructors();
-                var talllestCtor = paramCtors.OrderByDescending(x => x.GetParameters().Length).First();
+                var tallestCtor = paramCtors.OrderByDescending(x => x.GetParameters().Length).First();
 
                 // Build up N number of ctor parameters required
                 var ctorParams = new List<Expression>();
-                foreach (var param in talllestCtor.GetParameters())
+                foreach (var param in tallestCtor.GetParameters())
                 {
                     // Initialize the property by invoking READ_FIELD with the arguments reader, columnname & targettype
                     var propMethod = Expression.Invoke(READ_FIELD, READER_PARAM, Expression.Constant(param.Name), Expression.Constant(param.ParameterType));
@@ -88,7 +88,7 @@ namespace MicroDal
                 }
 
                 // Create new T(args)
-                var newExpression = Expression.New(talllestCtor, ctorParams);
+                var newExpression = Expression.New(tallestCtor, ctorParams);
                 var lambdaNew = Expression.Lambda<Func<DbDataReader, T>>(newExpression, READER_PARAM);
                 return lambdaNew;
             }

@@ -7,13 +7,13 @@ namespace MicroDal
 {
     internal static class SessionFactory
     {
-        private static ISessionStorage _sessionStorrage = Construct();
+        private static ISessionStorage _sessionStorage = Construct();
 
         //returns DataSession stored in appropriate Session context
 
         public static DataSession GetCurrent()
         {
-            DataSession session = _sessionStorrage.GetCurrent();
+            DataSession session = _sessionStorage.GetCurrent();
             if (session == null || session.IsDisposed)
                 throw new ObjectDisposedException("DataSession");
 

@@ -14,7 +14,7 @@ namespace MicroDal
 
 
 		static MapCache _mapCache;
-		static Context.ISessionStorage _sessionStorrage;
+		static Context.ISessionStorage _sessionStorage;
 				
 		static Regex SQL_PATTERN = new Regex(@"(where|update|delete|insert|use|merge|into|,)[\s]*\[?(?<tablename>[a-z_][a-z0-9]+)\]?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
