@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using MicroDal.Providers;
 
 namespace MicroDal.Providers
 {

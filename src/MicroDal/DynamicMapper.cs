@@ -20,7 +20,7 @@ namespace MicroDal
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 string name = reader.GetName(i);
-                dto.AddProperty(name, (FIELD_INITIALIZER(reader, name, reader.GetFieldType(i))));
+                dto.AddProperty(name, FIELD_INITIALIZER(reader, name, reader.GetFieldType(i)));
             }
             return dto;
         }

@@ -21,9 +21,7 @@ namespace MicroDal {
 			var expr = cache[key];
 
 			var lambdaExpr = Expression.Lambda<Func<DbDataReader, T>>(expr.Body, expr.Parameters);
-			var func = lambdaExpr.Compile();
-
-			return func;
+			return lambdaExpr.Compile();
 		}
 
 		public void Bind(long key, LambdaExpression func) {

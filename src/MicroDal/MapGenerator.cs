@@ -57,9 +57,7 @@ namespace MicroDal
                 // Initialize the generic empty ctor type
                 var initExpr = Expression.MemberInit(Expression.New(typeof(T)), mbindings);
 
-                var lambdaInit = Expression.Lambda<Func<DbDataReader, T>>(initExpr, READER_PARAM);
-
-                return lambdaInit;
+                return Expression.Lambda<Func<DbDataReader, T>>(initExpr, READER_PARAM);
             }
             else
             {
@@ -89,8 +87,7 @@ namespace MicroDal
 
                 // Create new T(args)
                 var newExpression = Expression.New(tallestCtor, ctorParams);
-                var lambdaNew = Expression.Lambda<Func<DbDataReader, T>>(newExpression, READER_PARAM);
-                return lambdaNew;
+                return Expression.Lambda<Func<DbDataReader, T>>(newExpression, READER_PARAM);
             }
         }
 

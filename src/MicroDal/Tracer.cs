@@ -43,7 +43,7 @@ namespace MicroDal
 
         public static void WriteParametersIfVerbose(object[] parameters)
         {
-            if((int)_trace.Switch.Level >= (int)SourceLevels.Verbose || _trace.Switch.Level == SourceLevels.All)
+            if(_trace.Switch.Level >= SourceLevels.Verbose || _trace.Switch.Level == SourceLevels.All)
             {
                 if(parameters != null && parameters.Length > 0)
                 {

@@ -37,6 +37,6 @@ namespace MicroDal.Providers
         /// <summary>
         /// Direction
         /// </summary>
-        public System.Data.ParameterDirection Direction { get; set; }
+        public ParameterDirection Direction { get; set; }
     }
 }

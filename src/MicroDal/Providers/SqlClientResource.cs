@@ -129,7 +129,7 @@ namespace MicroDal.Providers
                 case "Decimal": sql = "SELECT @@IDENTITY"; break;
                 default:
                     throw new ArgumentException("Type: " + typeof(T).Name + " is not supported.");
-            };
+            }
 
             using (SqlCommand command = new SqlCommand(sql, this._connection, _tx))
             {

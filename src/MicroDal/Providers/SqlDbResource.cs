@@ -83,7 +83,7 @@ namespace MicroDal.Providers
             }
         }
 
-        public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<System.Data.Common.DbParameter> parameters, Func<DbDataReader, T> mapper)
+        public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> mapper)
         {
             using (var command = new SqlCommand(sql, _connection))
             {

@@ -31,7 +31,7 @@ namespace MicroDal.Providers
             yield break;
         }
 
-        public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<System.Data.Common.DbParameter> parameters, Func<DbDataReader, T> mapper)
+        public T FetchOne<T>(string sql, CommandType commandType, IEnumerable<DbParameter> parameters, Func<DbDataReader, T> mapper)
         {
             WriteCommandParameters(sql, commandType, parameters);
             return default(T);
