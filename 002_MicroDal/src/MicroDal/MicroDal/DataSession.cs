@@ -32,8 +32,7 @@ namespace MicroDal
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			T retVal = default(T);
-			return retVal;
+			return default(T);
 		}
 
 		public T FetchOne<T>(string sql, Func<DbDataReader, T> map, params object[] values)
@@ -41,8 +40,7 @@ namespace MicroDal
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 			Contract.Requires(map != null, null, "map != null");
 
-			T retVal = default(T);
-			return retVal;
+			return default(T);
 		}
 
 		public T FetchOne<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> map)
@@ -51,26 +49,21 @@ namespace MicroDal
 			Contract.Requires(parameters != null, null, "parameters != null");
 			Contract.Requires(map != null, null, "map != null");
 
-			T retVal = default(T);
-
-			return retVal;
+			return default(T);
 		}
 
 		public IEnumerable<T> Fetch<T>(string sql, params object[] values) where T : new()
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			IEnumerable<T> retVal = default(IEnumerable<T>);
-
-			return retVal;
+			return null;
 		}
 
 		public IEnumerable<T> Fetch<T>(string sql, Func<DbDataReader, T> map, params object[] values)
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			IEnumerable<T> retVal = default(IEnumerable<T>);
-			return retVal;
+			return null;
 		}
 
 		public IEnumerable<T> Fetch<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> map)
@@ -96,8 +89,7 @@ namespace MicroDal
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			int retVal = default(int);
-			return retVal;
+			return 0;
 		}
 
 		public int Execute(string sql, CommandType commandType, ParameterCollection parameters)
@@ -105,16 +97,14 @@ namespace MicroDal
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 			Contract.Requires(parameters != null, null, "parameters != null");
 
-			int retVal = default(int);
-			return retVal;
+			return 0;
 		}
 
 		public T ExecuteScalar<T>(string sql, params object[] values)
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			T retVal = default(T);
-			return retVal;
+			return default(T);
 		}
 
 		public T ExecuteScalar<T>(string sql, CommandType commandType, ParameterCollection parameters)
@@ -122,23 +112,20 @@ namespace MicroDal
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 			Contract.Requires(parameters != null, null, "parameters != null");
 
-			T retVal = default(T);
-			return retVal;
+			return default(T);
 		}
 
 		static CommandType EstimateCommandType(string sql)
 		{
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 
-			CommandType retVal = default(CommandType);
-			return retVal;
+			return default(CommandType);
 		}
 		static string ExtractParameternames(string sql)
 		{
 			Contract.Requires(sql != null, null, "sql != null");
 
-			string retVal = null;
-			return retVal;
+			return null;
 		}
 		#endregion
 
@@ -161,17 +148,14 @@ namespace MicroDal
 		{
 			get
 			{
-				bool retval = default(bool);
-				return retval;
+				return false;
 			}
 		}
 		#endregion
 
 		public static DataSession Current { 
 			get { 
-				DataSession retVal = default(DataSession);
-
-				return retVal;
+				return null;
 			} 
 		}
 

@@ -33,8 +33,7 @@ namespace MicroDal
 		{
 			get
 			{
-				int retVal = default(int);
-				return retVal;
+				return 0;
 			}
 		}
 
@@ -42,8 +41,7 @@ namespace MicroDal
 		{
 			get
 			{
-				ParameterCollection retVal = default(ParameterCollection);
-				return retVal;
+				return null;
 			}
 		}
 
@@ -69,8 +67,7 @@ namespace MicroDal
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
-			IEnumerator retVal = default(IEnumerator);
-			return retVal;
+			return null;
 		}
 
 		#endregion

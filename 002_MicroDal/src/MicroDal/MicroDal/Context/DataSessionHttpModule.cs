@@ -32,8 +32,7 @@ namespace MicroDal.Context
 		{
 			get {
 				
-				DataSession retVal = default(DataSession);
-				return retVal;
+				return null;
 			}
 		}
 	}

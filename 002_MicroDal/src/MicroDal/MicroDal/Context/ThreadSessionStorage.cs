@@ -11,8 +11,7 @@ namespace MicroDal.Context
 
 		public DataSession GetCurrent()
 		{
-			DataSession retVal = default(DataSession);
-			return retVal;
+			return null;
 		}
 
 		#endregion

@@ -14,8 +14,7 @@ namespace MicroDal.Providers
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 			Contract.Requires(parameters != null, null, "parameters != null");
 
-			object retVal = default(object);
-			return retVal;
+			return null;
 		}
 
 		int IDbResource.Execute(string sql, CommandType commandType, ParameterCollection parameters)
@@ -23,14 +22,12 @@ namespace MicroDal.Providers
 			Contract.Requires(!String.IsNullOrEmpty(sql), "Parameter: sql should not be null or empty", "!string.IsNullOrEmpty(sql)");
 			Contract.Requires(parameters != null, null, "parameters != null");
 
-			int retVal = default(int);
-			return retVal;
+			return 0;
 		}
 
 		IEnumerable<T> IDbResource.Fetch<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
 		{
-			IEnumerable<T> retVal = default(IEnumerable<T>);
-			return retVal;
+			return null;
 		}
 
 		T IDbResource.FetchOne<T>(string sql, CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
@@ -39,8 +36,7 @@ namespace MicroDal.Providers
 			Contract.Requires(parameters != null, null, "parameters != null");
 			Contract.Requires(mapper != null, null, "mapper != null");
 
-			T retVal = default(T);
-			return retVal;
+			return default(T);
 		}
 		public void Dispose()
 		{

@@ -21,13 +21,11 @@ namespace MicroDal.Providers
 		#region IDbResource Members
 		public object ExecuteScalar(string sql, System.Data.CommandType commandType, ParameterCollection parameters)
 		{
-			object retval = default(object);
-			return retval;
+			return null;
 		}
 		public int Execute(string sql, System.Data.CommandType commandType, ParameterCollection parameters)
 		{
-			int retval = default(int);
-			return retval;
+			return 0;
 		}
 		public IEnumerable<T> Fetch<T>(string sql, System.Data.CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
 		{
@@ -58,8 +56,7 @@ namespace MicroDal.Providers
 		}
 		public T FetchOne<T>(string sql, System.Data.CommandType commandType, ParameterCollection parameters, Func<DbDataReader, T> mapper)
 		{
-			T retval = default(T);			
-			return retval;
+			return default(T);
 		}
 		#endregion
 
